@@ -51,6 +51,12 @@ namespace ObneZo
 
         private void SetStatusText(string _StatusText)
         {
+            if (txtStatus.InvokeRequired)
+            {
+                //交给窗口线程写入；窗口已关闭时不写
+                if (txtStatus.IsHandleCreated) txtStatus.Invoke(new Action<string>(SetStatusText), _StatusText);
+                return;
+            }
             txtStatus.Text += DateTime.Now.ToString() + "  " + _StatusText + "\r\n";
             if (txtStatus.Text.Length > 500) txtStatus.Text = txtStatus.Text.Substring(txtStatus.Text.Length - 500);
         }
@@ -172,7 +178,7 @@ namespace ObneZo
             if (!Directory.Exists(localPath)) Directory.CreateDirectory(localPath);
             foreach (DirectoryInfo dir in lanDirArr)
             {
-                DownloadAllFilesFromLan((_lanPath == "" ? "" : _lanPath + "\\") + dir.FullName.Substring(dir.FullName.LastIndexOf('\\') + 1));
+                DownloadAllFilesFromLan((_lanPath == "" ? "" : _lanPath + "\\") + dir.Name);
             }
             foreach (string file in fileNames)
             {
@@ -230,7 +236,7 @@ namespace ObneZo
 
         private bool IsInsideLocalPath(string path)
         {
-            string basePath = Path.GetFullPath(m_LocalPath).TrimEnd('\\') + "\\";
+            string basePath = Path.GetFullPath(m_LocalPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string fullPath = Path.GetFullPath(path);
             return fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
         }
