@@ -4,6 +4,7 @@
 # 本文件只把 LIST 改成 BLLUpdate 读得懂的 MS-DOS 格式。
 # 用法：python3 stubs/ftpserver.py <根目录> <端口> <用户名> <密码>
 import os
+import stat
 import sys
 import time
 
@@ -24,7 +25,7 @@ class MsDosFS(AbstractedFS):
                     continue
                 raise
             when = time.strftime('%m-%d-%y  %I:%M%p', time.localtime(st.st_mtime))
-            if self.isdir(path):
+            if stat.S_ISDIR(st.st_mode):
                 line = '%s       <DIR>          %s\r\n' % (when, name)
             else:
                 line = '%s %20d %s\r\n' % (when, st.st_size, name)
