@@ -34,11 +34,18 @@ namespace ObneZo
             ftpRequest.Credentials = new NetworkCredential(UserName, Password);
             ftpRequest.Proxy = null;
             FtpWebResponse ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
-            Stream ftpResponseStream = ftpResponse.GetResponseStream();
-            StreamReader ftpReader = new StreamReader(ftpResponseStream, Encoding.GetEncoding("gb2312"));
-            string Content = ftpReader.ReadToEnd();
-            ftpReader.Close();
-            ftpResponse.Close();
+            string Content;
+            try
+            {
+                Stream ftpResponseStream = ftpResponse.GetResponseStream();
+                StreamReader ftpReader = new StreamReader(ftpResponseStream, Encoding.GetEncoding("gb2312"));
+                Content = ftpReader.ReadToEnd();
+                ftpReader.Close();
+            }
+            finally
+            {
+                ftpResponse.Close();
+            }
             string[] Detail = Content.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             return Detail;
         }
@@ -50,11 +57,18 @@ namespace ObneZo
             ftpRequest.Credentials = new NetworkCredential(UserName, Password);
             ftpRequest.Proxy = null;
             FtpWebResponse ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
-            Stream ftpResponseStream = ftpResponse.GetResponseStream();
-            StreamReader ftpReader = new StreamReader(ftpResponseStream, Encoding.GetEncoding("gb2312"));
-            string Content = ftpReader.ReadToEnd();
-            ftpReader.Close();
-            ftpResponse.Close();
+            string Content;
+            try
+            {
+                Stream ftpResponseStream = ftpResponse.GetResponseStream();
+                StreamReader ftpReader = new StreamReader(ftpResponseStream, Encoding.GetEncoding("gb2312"));
+                Content = ftpReader.ReadToEnd();
+                ftpReader.Close();
+            }
+            finally
+            {
+                ftpResponse.Close();
+            }
             string[] Detail = Content.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             return Detail;
         }
@@ -66,11 +80,18 @@ namespace ObneZo
             ftpRequest.Credentials = new NetworkCredential(UserName, Password);
             ftpRequest.Proxy = null;
             FtpWebResponse ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
-            Stream ftpResponseStream = ftpResponse.GetResponseStream();
-            StreamReader ftpReader = new StreamReader(ftpResponseStream, Encoding.GetEncoding("gb2312"));
-            string Content = ftpReader.ReadToEnd();
-            ftpReader.Close();
-            ftpResponse.Close();
+            string Content;
+            try
+            {
+                Stream ftpResponseStream = ftpResponse.GetResponseStream();
+                StreamReader ftpReader = new StreamReader(ftpResponseStream, Encoding.GetEncoding("gb2312"));
+                Content = ftpReader.ReadToEnd();
+                ftpReader.Close();
+            }
+            finally
+            {
+                ftpResponse.Close();
+            }
             string[] Details = Content.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string detail in Details)
             {
@@ -220,6 +241,8 @@ namespace ObneZo
                 if (outputStream != null) outputStream.Close();
                 if (ftpStream != null) ftpStream.Close();
             }
+            //下载失败：删去不完整的文件，下次同步重新下载
+            if (outputStream != null) File.Delete(LocalFileName);
             return FtpStatusCode.Undefined;
 
         }

@@ -5,6 +5,8 @@ using System.IO;
 using System.Windows.Forms;
 using System.Threading;
 using System.Diagnostics;
+using System.Net;
+using System.Text.RegularExpressions;
 
 namespace ObneZo
 {
@@ -18,6 +20,7 @@ namespace ObneZo
         public BLLFTP bllFTP = new BLLFTP();
         public decimal m_AutoUpdateInterval = 1;
         public bool m_LiJiTongBu = false;
+        private bool m_XiaZaiShiBai = false;
         public string LanDirectoryPath = "";
         public bool LanNeedLogin = false;
         public int ConnectMode = 1;
@@ -144,11 +147,12 @@ namespace ObneZo
 
                         try
                         {
+                            m_XiaZaiShiBai = false;
                             if (ConnectMode == 1)
                                 DownloadAllFilesFromLan("");
                             else
                                 DownloadAllFilesFromFTP("");
-                            connected = true;
+                            connected = !m_XiaZaiShiBai;
                         }
                         catch
                         {
@@ -210,7 +214,8 @@ namespace ObneZo
                 isDir = false;
                 foreach (string dirName in dirs)
                 {
-                    if (dirName.Contains(" " + fileName))
+                    //MS-DOS 格式：日期 时间 <DIR>或大小 名称，名称须整个相同
+                    if (Regex.IsMatch(dirName, @"^\S+\s+\S+\s+\S+\s+" + Regex.Escape(fileName) + "$"))
                     {
                         if (dirName.Contains("<DIR>"))
                         {
@@ -227,8 +232,10 @@ namespace ObneZo
                     if (!File.Exists(localFile))
                     {
                         SetStatusText("同步中，正下载文件 " + fileName);
-                        bllFTP.DownloadFile((_ftpPath == "" ? "" : _ftpPath + "/") + fileName, localPath + "\\" + fileName);
-                        File.SetLastWriteTime(localFile,lastModTime);
+                        if (bllFTP.DownloadFile((_ftpPath == "" ? "" : _ftpPath + "/") + fileName, localPath + "\\" + fileName) == FtpStatusCode.Undefined)
+                            m_XiaZaiShiBai = true;
+                        else
+                            File.SetLastWriteTime(localFile,lastModTime);
                     }
                 }
             }

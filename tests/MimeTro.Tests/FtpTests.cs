@@ -47,11 +47,26 @@ namespace MimeTro.Tests
             TestUtil.WriteFile(Path.Combine(root, "f1.txt"), "one");
             TestUtil.WriteFile(Path.Combine(root, "sub", "deep", "f3.txt"), "three");
             File.SetLastWriteTime(Path.Combine(root, "sub", "deep", "f3.txt"), when);
+            TestUtil.WriteFile(Path.Combine(root, "2024 notes", "x.txt"), "x");
+            TestUtil.WriteFile(Path.Combine(root, "notes"), "notes");
             StartSync("secret", txtStatus);
             Assert.True(TestUtil.WaitFor(() => txtStatus.Text.Contains("已下载！！")), txtStatus.Text);
             Assert.Equal("one", File.ReadAllText(Path.Combine(local, "f1.txt")));
             Assert.Equal("three", File.ReadAllText(Path.Combine(local, "sub", "deep", "f3.txt")));
             Assert.Equal(when, File.GetLastWriteTime(Path.Combine(local, "sub", "deep", "f3.txt")));
+            Assert.Equal("notes", File.ReadAllText(Path.Combine(local, "notes")));
+        }
+
+        [Fact]
+        public void ServerDropDuringDownloadLeavesNoPartFileAndReportsFailure()
+        {
+            using (FileStream big = File.Create(Path.Combine(root, "big.bin"))) big.SetLength(1L << 30);
+            StartSync("secret", txtStatus);
+            Assert.True(TestUtil.WaitFor(() => File.Exists(Path.Combine(local, "big.bin"))), txtStatus.Text);
+            server.Kill();
+            Assert.True(TestUtil.WaitFor(() => txtStatus.Text.Contains("！！")), txtStatus.Text);
+            Assert.Contains("服务器下载失败！！", txtStatus.Text);
+            Assert.False(File.Exists(Path.Combine(local, "big.bin")));
         }
 
         [Fact]
