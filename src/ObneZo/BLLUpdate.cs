@@ -27,7 +27,7 @@ namespace ObneZo
         public bool IsAutoUpdate = false;
         public RSini.iniClass bllIni = null;
 
-        private Thread thread1 = null;
+        private Thread downloadThread = null;
 
         private string ConfigFilePath
         {
@@ -47,8 +47,8 @@ namespace ObneZo
             bllIni = new RSini.iniClass(ConfigFilePath);
             if (!Directory.Exists(m_LocalPath)) Directory.CreateDirectory(m_LocalPath);
             InitInfo();
-            thread1 = new Thread(new ThreadStart(Download));
-            thread1.Start();
+            downloadThread = new Thread(new ThreadStart(Download));
+            downloadThread.Start();
         }
 
 
@@ -200,7 +200,7 @@ namespace ObneZo
         private void DownloadAllFilesFromFTP(string _ftpPath)
         {
             string localPath = m_LocalPath + (_ftpPath == "" ? "" : "\\" + _ftpPath.Replace('/', '\\'));
-            string[] dirs = bllFTP.GetDirectoryDetails(_ftpPath);
+            string[] details = bllFTP.GetDirectoryDetails(_ftpPath);
             string[] fileNames = bllFTP.GetFiles(_ftpPath);
             if (!Directory.Exists(localPath)) Directory.CreateDirectory(localPath);
             bool isDir = false;
@@ -212,12 +212,12 @@ namespace ObneZo
                 if (!IsInsideLocalPath(localPath + "\\" + fileName.Replace('/', '\\')))
                     continue;
                 isDir = false;
-                foreach (string dirName in dirs)
+                foreach (string detail in details)
                 {
                     //MS-DOS 格式：日期 时间 <DIR>或大小 名称，名称须整个相同
-                    if (Regex.IsMatch(dirName, @"^\S+\s+\S+\s+\S+\s+" + Regex.Escape(fileName) + "$"))
+                    if (Regex.IsMatch(detail, @"^\S+\s+\S+\s+\S+\s+" + Regex.Escape(fileName) + "$"))
                     {
-                        if (dirName.Contains("<DIR>"))
+                        if (detail.Contains("<DIR>"))
                         {
                             DownloadAllFilesFromFTP((_ftpPath == "" ? "" : _ftpPath + "/") + fileName);
                             isDir = true;
