@@ -46,8 +46,7 @@ namespace ObneZo
             {
                 ftpResponse.Close();
             }
-            string[] Detail = Content.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-            return Detail;
+            return Content.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public string[] GetFiles(string _FolderNane)
@@ -69,8 +68,7 @@ namespace ObneZo
             {
                 ftpResponse.Close();
             }
-            string[] Detail = Content.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-            return Detail;
+            return Content.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public bool Exists(string _FolderNane, string fileName)
@@ -113,7 +111,6 @@ namespace ObneZo
             ftpRequest.Method = WebRequestMethods.Ftp.MakeDirectory;
             ftpRequest.Credentials = new NetworkCredential(UserName, Password);
             FtpWebResponse ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
-            Stream ftpResponseStream = ftpResponse.GetResponseStream();
             ftpResponse.Close();
             return true;
         }
@@ -128,7 +125,6 @@ namespace ObneZo
             ftpRequest.Method = WebRequestMethods.Ftp.DeleteFile;
             ftpRequest.Credentials = new NetworkCredential(UserName, Password);
             FtpWebResponse ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
-            Stream ftpResponseStream = ftpResponse.GetResponseStream();
             ftpResponse.Close();
             return true;
         }
